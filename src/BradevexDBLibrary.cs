@@ -337,6 +337,7 @@ namespace RenbeZo.Helium.DB.COM
 
         public void TestNotify()
         {
+            NotifyClient(WM_USER, "TestNotify");
         }
 
         public string XMLToJSON(string xml)
