@@ -13,8 +13,8 @@ namespace RenbeZo.Helium.DB.Data
         private string query, sortColumn;
         private bool sortAscending;
 
-        public string[] Columns { get; private set; }
-        public List<object[]> Rows { get; private set; }
+        public string[] Columns { get; private set; } = new string[0];
+        public List<object[]> Rows { get; private set; } = new List<object[]>();
 
         public PagingList(DbConnection connection)
         {
@@ -23,14 +23,15 @@ namespace RenbeZo.Helium.DB.Data
 
         public void Clear()
         {
-            Rows = null;
+            query = null;
+            Rows = new List<object[]>();
         }
 
         // Runs the query unless the rows of this same query are held already.
         public void Load(string sql, params object[] args)
         {
             string key = sql + "|" + string.Join("|", args);
-            if (Rows != null && key == query)
+            if (key == query)
                 return;
             query = key;
             (Columns, Rows) = Manager.Read(connection, sql, args);
@@ -45,7 +46,7 @@ namespace RenbeZo.Helium.DB.Data
         {
             sortColumn = column;
             sortAscending = ascending;
-            int i = Rows == null ? -1 : Array.IndexOf(Columns, column);
+            int i = Array.IndexOf(Columns, column);
             if (i < 0)
                 return;
             Func<object[], object> key = r => r[i] is DBNull ? null : r[i];
