@@ -349,10 +349,10 @@ namespace RenbeZo.Helium.DB.COM
             XmlDocument xDoc = new XmlDocument();
             xDoc.LoadXml(xml);
             XmlNode xNode = xDoc.FirstChild;
-            // The first child is skipped and its next sibling converted. For a document that opens
-            // with an XML declaration, that sibling is the root element, so the JSON has no
-            // declaration entry.
-            xNode = xNode.NextSibling;
+            // An XML declaration is skipped and its next sibling, the root element, converted,
+            // so the JSON has no declaration entry.
+            if (xNode is XmlDeclaration)
+                xNode = xNode.NextSibling;
             string sJson = JsonConvert.SerializeXmlNode(xNode);
 
             return sJson;

@@ -100,11 +100,13 @@ namespace Tests
             Assert.Equal(new[] { (7, "imported"), (7, "imported") }, recorder.Heard);
         }
 
-        [Fact]
-        public void XMLToJSONConvertsTheRootElement()
+        [Theory]
+        [InlineData("<?xml version=\"1.0\"?>")]
+        [InlineData("")]
+        public void XMLToJSONConvertsTheRootElement(string declaration)
         {
             Assert.Equal("{\"lfm\":{\"@status\":\"ok\",\"name\":\"B\"}}",
-                new BradevexDBLibrary().XMLToJSON("<?xml version=\"1.0\"?><lfm status=\"ok\"><name>B</name></lfm>"));
+                new BradevexDBLibrary().XMLToJSON(declaration + "<lfm status=\"ok\"><name>B</name></lfm>"));
         }
     }
 }
