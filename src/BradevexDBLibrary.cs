@@ -1,14 +1,12 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Xml;
-using System.Xml.Schema;
 using RenreNix;
 using RenbeZo.Helium.DB;
 using RenbeZo.Helium.DB.Data;
 using RenbeZo.Helium.DB.Import;
 using RenbeZo.Helium.DB.ThirdParty;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 
 namespace RenbeZo.Helium.DB.COM
 {
@@ -141,7 +139,7 @@ namespace RenbeZo.Helium.DB.COM
             //create the database object with given connection variables
 			this._sqlManager = new Manager(databaseType, filename, databaseName, serverName, userName, password, port);
             //set the notification object
-            _sqlManager.setListener((INotificationObject)this);
+            _sqlManager.setListener(this);
 
             //initialise the paging lists
             _favArtistsPagingList = new FavArtistsPagingList(_sqlManager.ActiveConnection);
@@ -345,7 +343,6 @@ namespace RenbeZo.Helium.DB.COM
             //
             // Convert XML to JSON
             //
-            XmlNodeConverter converter = new XmlNodeConverter();
             XmlDocument xDoc = new XmlDocument();
             xDoc.LoadXml(xml);
             XmlNode xNode = xDoc.FirstChild;
@@ -353,9 +350,7 @@ namespace RenbeZo.Helium.DB.COM
             // so the JSON has no declaration entry.
             if (xNode is XmlDeclaration)
                 xNode = xNode.NextSibling;
-            string sJson = JsonConvert.SerializeXmlNode(xNode);
-
-            return sJson;
+            return JsonConvert.SerializeXmlNode(xNode);
         }
 
         public Int32 MySQLCaseOK(DatabaseType databaseType, string filename,
