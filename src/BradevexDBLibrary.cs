@@ -256,11 +256,11 @@ namespace RenbeZo.Helium.DB.COM
             return "3.24";
         }
 
-        public void SetNotificationObject(IBradevexDBNotificationObject notificationObbject)
+        public void SetNotificationObject(IBradevexDBNotificationObject notificationObject)
         {
             // A null value turns notifications off, because both notification paths check for null
             // first.
-            internalNotificationObject = notificationObbject;
+            internalNotificationObject = notificationObject;
         }
 
         public void NotifyClient(Int32 NotifyCode, string StringValue)
@@ -291,11 +291,11 @@ namespace RenbeZo.Helium.DB.COM
             HMMImporter aHMMImporter = importerFramework.getImporter(index);
             // Each call returns a new COM-facing object holding copies of only the name and file
             // name. Changes made to it do not reach the framework's importer.
-            BradevexDBImporter anIntClientImporter = new BradevexDBImporter();
-            anIntClientImporter.ImporterName = aHMMImporter.ImporterName;
-            anIntClientImporter.Filename = aHMMImporter.Filename;
+            BradevexDBImporter aClientImporter = new BradevexDBImporter();
+            aClientImporter.ImporterName = aHMMImporter.ImporterName;
+            aClientImporter.Filename = aHMMImporter.Filename;
             
-            return anIntClientImporter;
+            return aClientImporter;
         }
 
         public void ReadImporters(string importerPath)
@@ -840,7 +840,7 @@ namespace RenbeZo.Helium.DB.COM
                     _searchArtistsPagingList.Clear();
                     break;
 
-                case 9: //Search Albtem cache
+                case 9: //Search Album cache
                     _searchAlbumsPagingList.Clear();
                     break;
 
@@ -852,7 +852,7 @@ namespace RenbeZo.Helium.DB.COM
                     _searchGenresPagingList.Clear();
                     break;
 
-                case 12: //Search Tracj cache
+                case 12: //Search Track cache
                     _searchTracksPagingList.Clear();
                     break;
             }

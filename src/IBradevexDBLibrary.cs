@@ -18,7 +18,7 @@ namespace RenbeZo.Helium.DB.COM
         bool VerifyDatabase();
         bool NeedsUpgrade();
         String CurrentDBVersion();
-        void SetNotificationObject(IBradevexDBNotificationObject notificationObbject);
+        void SetNotificationObject(IBradevexDBNotificationObject notificationObject);
         void NotifyClient(Int32 NotifyCode, string StringValue);
         int ImportersCount();
         IBradevexDBImporter GetImporter(int index);
