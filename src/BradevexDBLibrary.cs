@@ -253,7 +253,7 @@ namespace RenbeZo.Helium.DB.COM
         public String CurrentDBVersion()
         {
             // A fixed value is returned whether or not a database is connected.
-            return "3.24";
+            return Manager.CurrentDBVersion;
         }
 
         public void SetNotificationObject(IBradevexDBNotificationObject notificationObject)

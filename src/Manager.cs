@@ -28,7 +28,7 @@ namespace RenbeZo.Helium.DB
     // The music library database: its administration and the documents built from its queries.
     public class Manager
     {
-        const string CurrentDBVersion = "3.24";
+        public const string CurrentDBVersion = "3.24";
 
         // The SELECTs that several documents share. @p0 is the user ID wherever a user's plays or ratings are shown.
         const string AlbumsSql = "SELECT al.AlbumID, al.ArtistID, al.Title, ar.Name AS Artist, al.Year, al.Publisher FROM Albums al JOIN Artists ar ON ar.ArtistID=al.ArtistID ";
